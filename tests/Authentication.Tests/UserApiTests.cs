@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Mvc.Testing;
 using Microsoft.Data.Sqlite;
@@ -77,6 +78,20 @@ namespace Authentication.Tests
             Assert.AreEqual(6111, await ChangePassword(Password, "N3w-Passsw0rd"));
             Assert.AreEqual(6112, await ChangePassword(Password, "N3w-Passw0rd"));
             Assert.AreEqual(6101, await Code("authenticate", new { login = Login, password = "N3w-Passw0rd" }));
+        }
+
+        [Test]
+        public async Task ResetPassword_takes_the_key_from_the_mail_once()
+        {
+            Assert.AreEqual(6128, await Code("forgotpassword", new { login = "bob@example.com" }));
+            Assert.AreEqual(6129, await Code("forgotpassword", new { login = Login }));
+            string mail = File.ReadAllText(Directory.GetFiles(Path.Combine(_folder, "mail"), "*.eml").Single());
+            StringAssert.Contains("To: " + Login, mail);
+            string resetKey = Regex.Match(mail, "key: ([0-9a-f]{32})").Groups[1].Value;
+            Assert.AreEqual(6115, await Code("resetpassword", new { resetKey = "wrong", newPassword = "N3w-Passw0rd" }));
+            Assert.AreEqual(6112, await Code("resetpassword", new { resetKey, newPassword = "N3w-Passw0rd" }));
+            Assert.AreEqual(6101, await Code("authenticate", new { login = Login, password = "N3w-Passw0rd" }));
+            Assert.AreEqual(6115, await Code("resetpassword", new { resetKey, newPassword = "0ther-Passw0rd" }));
         }
 
         private Task<int> ChangePassword(string password, string newPassword)

@@ -55,28 +55,38 @@ namespace Authentication.DataRepository.Implementation
             };
         }
 
+        /// <summary>
+        /// Changes the password of the user with that login and current password, or, when a reset key
+        /// is given, of the user holding that key, which is then used up.
+        /// </summary>
         public async Task<int> ChangePassword(User user)
         {
+            bool reset = !string.IsNullOrEmpty(user.ResetKey);
             using var connection = await Open();
-            using var reader = await Command(connection, "SELECT Id, PasswordHash FROM Users WHERE Login = $p0 AND PasswordHash = $p1",
-                user.Login, Hash(user.Password)).ExecuteReaderAsync();
+            using var reader = await (reset
+                ? Command(connection, "SELECT Id, PasswordHash FROM Users WHERE ResetKey = $p0", user.ResetKey)
+                : Command(connection, "SELECT Id, PasswordHash FROM Users WHERE Login = $p0 AND PasswordHash = $p1",
+                    user.Login, Hash(user.Password))).ExecuteReaderAsync();
             if (!reader.Read())
             {
-                return 6113;
+                return reset ? 6115 : 6113;
             }
             int code = CheckRules(user.NewPassword, reader.GetString(1));
             if (code != 0)
             {
                 return code;
             }
-            await Command(connection, "UPDATE Users SET PasswordHash = $p1 WHERE Id = $p0",
+            await Command(connection, "UPDATE Users SET PasswordHash = $p1" + (reset ? ", ResetKey = NULL" : "") + " WHERE Id = $p0",
                 reader.GetInt32(0), Hash(user.NewPassword)).ExecuteNonQueryAsync();
             return 6112;
         }
 
-        public Task<int> ForgotPassword(User user)
+        public async Task<int> ForgotPassword(User user)
         {
-            throw new NotImplementedException();
+            using var connection = await Open();
+            int rows = await Command(connection, "UPDATE Users SET ResetKey = $p1 WHERE Login = $p0",
+                user.Login, user.ResetKey).ExecuteNonQueryAsync();
+            return rows == 0 ? 6128 : 6129;
         }
 
         /// <summary>
